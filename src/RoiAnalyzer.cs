@@ -541,7 +541,7 @@ namespace Robo2Analyzer
             }
             else if (roiIndexRight < 0)
             {
-                roiIndexRight = 0;
+                rightIndex = 0;
             }
 
             if (roiIndexLeft < 0)
@@ -616,7 +616,7 @@ namespace Robo2Analyzer
             }
             else if (roiIndexRight < 0)
             {
-                roiIndexRight = 0;
+                rightIndex = 0;
             }
 
             if (roiIndexLeft < 0)
@@ -887,6 +887,8 @@ namespace Robo2Analyzer
 
         private void DebugPrint(string format, params object[] args)
         {
+            if (PrintDebugMessages)
+                Console.WriteLine(format, args);
         }
 
     }

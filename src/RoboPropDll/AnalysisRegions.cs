@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace RoboPropDll
+{
+    // Entry 0 is the main analysis ROI; later entries are additional ROIs.
+    public class AnalysisRegions
+    {
+        public List<ROI> AllAnalysisROIList = new List<ROI>();
+    }
+}
