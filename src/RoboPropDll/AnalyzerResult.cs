@@ -16,7 +16,12 @@ namespace RoboPropDll
         public double Drift;
 
         public ROIResult AnalysisResult;
-        public List<ROIResult> RoiResults = new List<ROIResult>();
+        public List<ROIResult> RoiResults;
+
+        public AnalyzerResult()
+        {
+            RoiResults = new List<ROIResult>();
+        }
 
         public void SetAnalysisResult(ROIResult roiResult)
         {
