@@ -1,6 +1,7 @@
 // Stand-in for the numerics library NrLibNet, which can't be had: only the members this project
 // calls, handing the numerical work on to MathNet.Numerics.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearAlgebra;
@@ -48,7 +49,7 @@ namespace NrLibNet
             return (x.Select(xi => Logistic(p, xi)).ToArray());
         }
 
-        private static double Logistic(double[] p, double x)
+        private static double Logistic(IList<double> p, double x)
         {
             return (p[0] + (p[1] - p[0]) / (1.0 + Math.Pow(p[2] / x, p[3])));
         }
@@ -77,7 +78,7 @@ namespace NrLibNet
         public static bool FitIOCurve(double[] x, double[] y, EnFitFunctionNet fitFunction, CFitStartParametersNet startParameters, ref double[] p, ref double chiSquare, int maxIterations)
         {
             IObjectiveModel model = ObjectiveFunction.NonlinearModel(
-                (Vector<double> pv, double xi) => Logistic(pv.ToArray(), xi),
+                (Vector<double> pv, double xi) => Logistic(pv, xi),
                 Vector<double>.Build.DenseOfArray(x),
                 Vector<double>.Build.DenseOfArray(y));
             NonlinearMinimizationResult result = new LevenbergMarquardtMinimizer(maximumIterations: maxIterations).FindMinimum(model, p);
