@@ -140,15 +140,17 @@ namespace Robo2Analyzer
             }
             initialParamSet[2] = X[middleIndex];
             initialParamSet[3] = (Y[2 * fitRange] - Y[fitRange]) / (X[2 * fitRange] - X[fitRange]);
-            // Scales the mid-third secant slope by 4·upper/(upper-lower), with the sign flipped,
-            // to match the curve's slope parameter.
-            initialParamSet[3] = -initialParamSet[3] * 4.0 * initialParamSet[1] / (initialParamSet[1] - initialParamSet[0]);
-            // Lower must be below upper, as InitialParameterSetValid requires.
+            // Scales the mid-third secant slope by 4·upper/(upper-lower) to match the curve's slope
+            // parameter.
+            initialParamSet[3] = initialParamSet[3] * 4.0 * initialParamSet[1] / (initialParamSet[1] - initialParamSet[0]);
+            // Lower must be below upper, as InitialParameterSetValid requires; the slope is negated
+            // with the swap so the start curve stays the same.
             if (initialParamSet[0] > initialParamSet[1])
             {
                 double h = initialParamSet[0];
                 initialParamSet[0] = initialParamSet[1];
                 initialParamSet[1] = h;
+                initialParamSet[3] = -initialParamSet[3];
             }
             return (new List<double>(initialParamSet));
         }

@@ -462,12 +462,12 @@ namespace Robo2Analyzer
                 driftDelta = -driftDelta;
             }
 
-            // If the left cursor lies beyond the data, drift and offset are set to 0, so drift
-            // correction becomes a no-op.
-            if (driftCorrectionLeftIndex < this.RecordingDataInfos.GetData(recordingID).Count)
+            // If either cursor lies beyond the data, or both are at the same index, drift and
+            // offset are set to 0, so drift correction becomes a no-op.
+            if (driftCorrectionLeftIndex < this.RecordingDataInfos.GetData(recordingID).Count && driftCorrectionRightIndex < this.RecordingDataInfos.GetData(recordingID).Count && driftDistance != 0)
             {
                 result.Drift = (double)(driftDelta) / driftDistance;
-                result.YOffset = this.RecordingDataInfos.GetDataValue(recordingID, driftCorrectionLeftIndex) - driftCorrectionLeftIndex * driftCorrectionLeftIndex;
+                result.YOffset = this.RecordingDataInfos.GetDataValue(recordingID, driftCorrectionLeftIndex) - (int)(driftCorrectionLeftIndex * result.Drift);
             }
             else
             {

@@ -41,7 +41,8 @@ namespace Robo2Analyzer.Tests
             Assert.Equal(2.0, regression[3], 9);
 
             List<double> x = new List<double> { 1, 2, 3, 4, 5, 6 };
-            Assert.Equal(new List<double> { 0, 20, 4, -30 }, LogisticFit4P.InitialParameterEstimatesWithFixedOneThird(x, new List<double> { 0, 0, 5, 10, 20, 20 }));
+            // The start curves rise and fall with the data, e.g. slope 30 for the rising points.
+            Assert.Equal(new List<double> { 0, 20, 4, 30 }, LogisticFit4P.InitialParameterEstimatesWithFixedOneThird(x, new List<double> { 0, 0, 5, 10, 20, 20 }));
             Assert.Equal(new List<double> { 10, 30, 4, -10 }, LogisticFit4P.InitialParameterEstimatesWithFixedOneThird(x, new List<double> { 30, 30, 20, 15, 10, 10 }));
         }
 

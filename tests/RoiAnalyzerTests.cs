@@ -157,6 +157,7 @@ namespace Robo2Analyzer.Tests
             Assert.Equal(60, result.DriftCorrectionAverageLeft);
             Assert.Equal(240, result.DriftCorrectionAverageRight);
             Assert.Equal(1.0, result.Drift);
+            Assert.Equal(50, result.YOffset);
             Assert.Equal(50, result.BaselineAverage);
             ROIResult main = result.AnalysisResult;
             Assert.Equal(-30, main.Minimum);
@@ -196,6 +197,10 @@ namespace Robo2Analyzer.Tests
             analyzer.SetBaselineROI(-200, -100);
             analyzer.ApplyROIs();
             Assert.Equal(50, Analyze(analyzer, prop, 1, true, true).BaselineAverage);
+            // A drift cursor past the end of the data turns drift correction off.
+            analyzer.SetDriftCursors(1000, 30000);
+            analyzer.ApplyROIs();
+            Assert.Equal(0.0, Analyze(analyzer, prop, 1, true, true).Drift);
 
             analyzer.AddNewRecording(2, 7, 0);
             AnalyzerResult untouched = Analyze(analyzer, prop, 2, false, false);
