@@ -464,7 +464,7 @@ namespace Robo2Analyzer
 
             // If either cursor lies beyond the data, or both are at the same index, drift and
             // offset are set to 0, so drift correction becomes a no-op.
-            if (driftCorrectionLeftIndex < this.RecordingDataInfos.GetData(recordingID).Count && driftCorrectionRightIndex < this.RecordingDataInfos.GetData(recordingID).Count && driftDistance != 0)
+            if (driftCorrectionLeftIndex < dataCount && driftCorrectionRightIndex < dataCount && driftDistance != 0)
             {
                 result.Drift = (double)(driftDelta) / driftDistance;
                 result.YOffset = this.RecordingDataInfos.GetDataValue(recordingID, driftCorrectionLeftIndex) - (int)(driftCorrectionLeftIndex * result.Drift);
