@@ -385,9 +385,7 @@ namespace Robo2Analyzer
 
             DebugPrint("Baseline from {0} to {1}", baselineIndexLeft, baselineIndexRight);
 
-            int baselineAvgerage = CalcAverage(data, baselineIndexLeft, baselineIndexRight);
-
-            return baselineAvgerage;
+            return CalcAverage(data, baselineIndexLeft, baselineIndexRight);
         }
 
 
@@ -448,8 +446,7 @@ namespace Robo2Analyzer
 
 
             long driftDistance = (driftCorrectionLeftIndex - driftCorrectionRightIndex);
-            int driftDelta = 0;
-            driftDelta = result.DriftCorrectionAverageLeft - result.DriftCorrectionAverageRight;
+            int driftDelta = result.DriftCorrectionAverageLeft - result.DriftCorrectionAverageRight;
 
 
             // The signs are normalised so the slope is always (right-cursor average - left-cursor
@@ -666,18 +663,11 @@ namespace Robo2Analyzer
                 // area = sum / 4.
                 if (Conv.GetTick(sampleRate) > 1000000)
                 {
-                    double averageNsLoopLength;
-
-                    averageNsLoopLength = Conv.GetTick(sampleRate) / 1000000;
-
-                    areaResult = average * averageNsLoopLength;
+                    areaResult = average * (Conv.GetTick(sampleRate) / 1000000);
                 }
                 else
                 {
-                    double averageNsLoopLength;
-                    averageNsLoopLength = 1000000 / Conv.GetTick(sampleRate);
-
-                    areaResult = average / averageNsLoopLength;
+                    areaResult = average / (1000000 / Conv.GetTick(sampleRate));
                 }
             }
 
@@ -802,7 +792,7 @@ namespace Robo2Analyzer
             roiResult.PosMaximum = maximumNs;
             roiResult.PosMaximumIndex = maximumPos;
 
-            Tuple<int, double> calcAverage = CalcAverageAndArea(
+            Tuple<int, double> averageAndArea = CalcAverageAndArea(
                 recordingID,
                 dataCount,
                 roiIndexLeft,
@@ -812,9 +802,9 @@ namespace Robo2Analyzer
                 result.BaselineCorrectionOn,
                 result.DriftCorrectionOn
             );
-            roiResult.Average = calcAverage.Item1;
+            roiResult.Average = averageAndArea.Item1;
 
-            roiResult.Area = calcAverage.Item2;
+            roiResult.Area = averageAndArea.Item2;
         }
 
         // ********************
@@ -834,11 +824,11 @@ namespace Robo2Analyzer
 
             if (driftCorrectionOn && !baselineCorrectionOn)
             {
-                if (((long)corrData - driftSlope * dataIndex) >= int.MaxValue)
+                if ((corrData - driftSlope * dataIndex) >= int.MaxValue)
                 {
                     corrData = int.MaxValue;
                 }
-                else if (((long)corrData - driftSlope * dataIndex) <= int.MinValue)
+                else if ((corrData - driftSlope * dataIndex) <= int.MinValue)
                 {
                     corrData = int.MinValue;
                 }
@@ -848,7 +838,7 @@ namespace Robo2Analyzer
                     corrData -= (int)(driftSlope * dataIndex);
                 }
             }
-            else if (!driftCorrectionOn && baselineCorrectionOn == true)
+            else if (!driftCorrectionOn && baselineCorrectionOn)
             {
                 if (((long)corrData - baselineAverage) >= int.MaxValue)
                 {
