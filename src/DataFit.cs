@@ -44,23 +44,23 @@ namespace Robo2Analyzer
                     Mean = sampleData[0];
                     return;
                 }
-                double Norm = 0.0;
+                double sum = 0.0;
                 foreach (double v in sampleData)
-                    Norm += (double)v;
-                Mean = (Norm / (double)CountOfSamples);
-                double sums = 0.0;
-                Norm = 0.0;
+                    sum += v;
+                Mean = (sum / CountOfSamples);
+                double sumOfSquares = 0.0;
+                sum = 0.0;
                 foreach (double v in sampleData)
                 {
-                    sums += Math.Pow(((double)v - Mean), 2.0);
+                    sumOfSquares += Math.Pow((v - Mean), 2.0);
                     // Sums the deviations, which is zero apart from rounding error; subtracting
                     // its square over n in the variance offsets that rounding (corrected two-pass
                     // formula).
-                    Norm += ((double)v - Mean);
+                    sum += (v - Mean);
                 }
                 // Sample variance with n-1 in the denominator, e.g. {1,2,3}: mean 2, squared
                 // deviations sum 2, Var = 2/2 = 1.
-                Var = (sums - Math.Pow(Norm, 2.0) / (double)CountOfSamples) / (double)(CountOfSamples - 1);
+                Var = (sumOfSquares - Math.Pow(sum, 2.0) / CountOfSamples) / (CountOfSamples - 1);
                 StdDev = Math.Sqrt(Var);
             }
         }
@@ -75,7 +75,7 @@ namespace Robo2Analyzer
             public StartParameters()
             {
                 AutoSlopEstimation = true;
-                NumStartEndAverage = (double)0;
+                NumStartEndAverage = 0.0;
                 FitWidthFraction = 0;
             }
         }
@@ -196,13 +196,11 @@ namespace Robo2Analyzer
         }
         public static List<double> GetIntervalPoints(double xMin, double xMax, int sampleCount)
         {
-            List<double> xVals = new List<double>(CNrFitNet.GetEqualyDistributedSamplePoints(xMin, xMax, sampleCount, false));
-            return (xVals);
+            return (new List<double>(CNrFitNet.GetEqualyDistributedSamplePoints(xMin, xMax, sampleCount, false)));
         }
         public static List<double> GetIntervalPointsOfLog10Range(double xMin, double xMax, int sampleCount)
         {
-            List<double> xVals = new List<double>(CNrFitNet.GetEqualyDistributedLog10SamplePoints(xMin, xMax, sampleCount));
-            return (xVals);
+            return (new List<double>(CNrFitNet.GetEqualyDistributedLog10SamplePoints(xMin, xMax, sampleCount)));
         }
     }
 }
