@@ -19,8 +19,7 @@ namespace Robo2Analyzer
         public Func<List<double>, List<double>, List<double>> ParameterEstimator;
         public static List<double> sampleLogisticCurve(List<double> X, List<double> functionParams)
         {
-            double[] YVal = CNrFitNet.GetLogisticCurve(X.ToArray(), functionParams.ToArray());
-            return (new List<double>(YVal));
+            return (new List<double>(CNrFitNet.GetLogisticCurve(X.ToArray(), functionParams.ToArray())));
         }
         public override string TypeOfFit
         {
@@ -81,7 +80,7 @@ namespace Robo2Analyzer
         {
             // Regression-based estimation is the default; the delegate may be swapped for another
             // estimator.
-            ParameterEstimator = new Func<List<double>, List<double>, List<double>>(InitialParameterEstimatesWithLinearRegression);
+            ParameterEstimator = InitialParameterEstimatesWithLinearRegression;
             initialParameterSet = new List<double>();
             fittedParameterSet = new List<double>();
             maxCountOfIteration = 50;
@@ -119,8 +118,7 @@ namespace Robo2Analyzer
             CFitResultNet fitRes = CNrFitNet.LinearRegressionFit(dataXVals.ToArray(), dataYVals.ToArray(), true);
             // The midpoint is where the line crosses zero, ln(x) = -intercept/slope; the slope
             // sign is flipped to match the curve's convention.
-            double x_mid = Math.Exp(-fitRes.Ordinate / fitRes.Slope);
-            initialParamSet.Add(x_mid);
+            initialParamSet.Add(Math.Exp(-fitRes.Ordinate / fitRes.Slope));
             initialParamSet.Add(-fitRes.Slope);
             return (initialParamSet);
         }
@@ -128,15 +126,15 @@ namespace Robo2Analyzer
         {
             double[] initialParamSet = new double[4];
             int countOfData = X.Count;
-            int middleIndex = (int)(countOfData / 2.0);
+            int middleIndex = countOfData / 2;
             // Uses the first and last thirds of the points for the asymptote averages, so fewer
             // than three points leave both at zero and index errors follow; Y is assumed sorted by
             // X.
             int fitRange = countOfData / 3;
             for (int i = 0; i < fitRange; i++)
             {
-                initialParamSet[0] += Y[i] / ((double)fitRange);
-                initialParamSet[1] += Y[countOfData - 1 - i] / ((double)fitRange);
+                initialParamSet[0] += Y[i] / fitRange;
+                initialParamSet[1] += Y[countOfData - 1 - i] / fitRange;
             }
             initialParamSet[2] = X[middleIndex];
             initialParamSet[3] = (Y[2 * fitRange] - Y[fitRange]) / (X[2 * fitRange] - X[fitRange]);
