@@ -24,10 +24,9 @@ namespace Robo2Analyzer
 
         internal void AddNewRecording(int recordingID, int wellID)
         {
-            RecordingDataInfo tup = new RecordingDataInfo(recordingID, wellID);
             // Dictionary.Add throws on a duplicate recording ID; use AddRecordingIfNeeded when the
             // ID may already exist.
-            RecordingsData.Add(recordingID, tup);
+            RecordingsData.Add(recordingID, new RecordingDataInfo(recordingID, wellID));
 
         }
 
@@ -37,16 +36,14 @@ namespace Robo2Analyzer
             // touched.
             if (RecordingsData.ContainsKey(recordingID))
                 return;
-            RecordingDataInfo tup = new RecordingDataInfo(recordingID, wellID);
-            RecordingsData.Add(recordingID, tup);
+            RecordingsData.Add(recordingID, new RecordingDataInfo(recordingID, wellID));
 
         }
 
         internal void AddEmptyRecording(int recordingID, int wellID)
         {
-            RecordingDataInfo tup = new RecordingDataInfo(recordingID, wellID);
             // Same as AddNewRecording: throws if the ID is already present.
-            RecordingsData.Add(recordingID, tup);
+            RecordingsData.Add(recordingID, new RecordingDataInfo(recordingID, wellID));
         }
 
         internal bool ContainsRecording(int recordingID)
@@ -98,8 +95,7 @@ namespace Robo2Analyzer
 
         internal List<int> GetACopyOfData(int recID)
         {
-            List<int> dataList = new List<int>(RecordingsData[recID].RecordingData);
-            return dataList;
+            return new List<int>(RecordingsData[recID].RecordingData);
         }
 
         internal int GetDataValue(int recordingID, int dataIndex)
